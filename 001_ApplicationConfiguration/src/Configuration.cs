@@ -51,7 +51,7 @@ namespace ApplicationConfiguration
         /// </summary>
         public Configuration()
         {
-            string _path = Assembly.GetCallingAssembly().GetName().CodeBase;
+            string _path = Assembly.GetCallingAssembly().Location;
             FileInfo _fi = new FileInfo(_path);
             _applicationname = Path.GetFileNameWithoutExtension(_path);
             _appconfigfile = Path.Combine(_fi.DirectoryName.ToString(), _applicationname + ".exe.config");

@@ -15,7 +15,7 @@ namespace NekoWM {
     public partial class Neko : Form {
         private   const int MAX_IDLE_SECONDS = 5;
         private const int SLEEP = 10;
-        private string startuppath = Assembly.GetExecutingAssembly().GetName().CodeBase;
+        private string startuppath = Assembly.GetExecutingAssembly().Location;
 
         private Configuration config = new Configuration();
 
