@@ -70,7 +70,7 @@ namespace ApplicationConfiguration
             xmldoc = new XmlDocument();
             xmldoc.XmlResolver = null;
             xmldoc.Load(configfile);
-            XmlNodeList appsettings = xmldoc.SelectNodes("//add");
+            XmlNodeList appsettings = xmldoc.SelectNodes("/configuration/appSettings/add");
             if (appsettings != null)
             {
                 foreach (XmlNode node in appsettings)
@@ -96,6 +96,13 @@ namespace ApplicationConfiguration
                 _appsettings += string.Format(_addformat, SecurityElement.Escape(key), SecurityElement.Escape(_appSettings[key].ToString()));
             }
             _xmlformat = string.Format(_xmlformat, _appsettings);
+            XmlNode _root = xmldoc == null ? null : xmldoc.SelectSingleNode("/configuration");
+            if (_root != null)
+            {
+                XmlNode _section = _root.SelectSingleNode("appSettings") ?? _root.AppendChild(xmldoc.CreateElement("appSettings"));
+                _section.InnerXml = _appsettings;
+                _xmlformat = xmldoc.OuterXml;
+            }
             using (StreamWriter _writer = new StreamWriter(_appconfigfile))
             {
                 _writer.Write(_xmlformat);

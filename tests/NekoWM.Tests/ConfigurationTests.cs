@@ -12,7 +12,7 @@ public class ConfigurationTests : IDisposable {
 
     [Fact]
     public void ReadTakesEveryKeyAndUpdateWritesChangesBack() {
-        File.WriteAllText(file, "<configuration><appSettings><add key=\"Theme\" value=\"Default\"/><add key=\"Width\" value=\"32\"/></appSettings></configuration>");
+        File.WriteAllText(file, "<configuration><appSettings><add key=\"Theme\" value=\"Default\"/><add key=\"Width\" value=\"32\"/></appSettings><connectionStrings><add name=\"db\" connectionString=\"x\"/></connectionStrings></configuration>");
         Configuration config = new Configuration(file);
         Assert.Equal("Default", config.AppSettings["Theme"]);
         Assert.Equal("32", config.AppSettings["Width"]);
@@ -24,6 +24,7 @@ public class ConfigurationTests : IDisposable {
         Assert.Equal("Default", again.AppSettings["Theme"]);
         Assert.Equal("64", again.AppSettings["Width"]);
         Assert.Equal("a < b & \"c\"", again.AppSettings["<&\">"]);
+        Assert.Contains("<connectionStrings><add name=\"db\" connectionString=\"x\" /></connectionStrings>", File.ReadAllText(file));
     }
 
     [Fact]
