@@ -90,17 +90,17 @@ namespace ApplicationConfiguration
         {
             string _xmlformat = "<?xml version=\"1.0\" encoding=\"utf-8\" ?><configuration><appSettings>{0}</appSettings></configuration>";
             string _addformat = "<add key=\"{0}\" value=\"{1}\"/>";
-            string _appsettings = string.Empty;
+            string _addelements = string.Empty;
             foreach (string key in _appSettings.Keys)
             {
-                _appsettings += string.Format(_addformat, SecurityElement.Escape(key), SecurityElement.Escape(_appSettings[key].ToString()));
+                _addelements += string.Format(_addformat, SecurityElement.Escape(key), SecurityElement.Escape(_appSettings[key].ToString()));
             }
-            _xmlformat = string.Format(_xmlformat, _appsettings);
+            _xmlformat = string.Format(_xmlformat, _addelements);
             XmlNode _root = xmldoc == null ? null : xmldoc.SelectSingleNode("/configuration");
             if (_root != null)
             {
                 XmlNode _section = _root.SelectSingleNode("appSettings") ?? _root.AppendChild(xmldoc.CreateElement("appSettings"));
-                _section.InnerXml = _appsettings;
+                _section.InnerXml = _addelements;
                 _xmlformat = xmldoc.OuterXml;
             }
             using (StreamWriter _writer = new StreamWriter(_appconfigfile))

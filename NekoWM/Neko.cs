@@ -245,7 +245,7 @@ namespace NekoWM {
 
        
 
-        private void InitiailzeControls() {
+        private void InitializeControls() {
             timer2.Interval = 100;
             NumberFormatInfo n = new NumberFormatInfo();
             n.NumberDecimalSeparator = ".";
@@ -288,7 +288,7 @@ namespace NekoWM {
           config.AppSettings["WindowHandle"] = Process.GetCurrentProcess().Id.ToString();
       config.Update();
             InitializeGraphics();
-            InitiailzeControls();
+            InitializeControls();
             this.Invalidate();
             Program.MakeTransparent(this.Handle);
             timer1.Enabled = true;
@@ -430,7 +430,7 @@ namespace NekoWM {
             g.DrawImage(this._backBuff, 0, 0);
         }
 
-        #region directiion functions
+        #region direction functions
         string GetDirection(double radian) {
             string dir = string.Empty;
             string[] directions = "E,SE,SE,S,S,SW,SW,W,W,NW,NW,N,N,NE,NE,E,E".Split(new char[] { ',' });
