@@ -27,18 +27,18 @@ namespace NekoWM {
         /// </summary>
         private void InitializeComponent()
         {
-            this.timer1 = new System.Windows.Forms.Timer();
-            this.timer2 = new System.Windows.Forms.Timer();
+            this.cursortimer = new System.Windows.Forms.Timer();
+            this.animationtimer = new System.Windows.Forms.Timer();
             this.idletimer = new System.Windows.Forms.Timer();
             this.SuspendLayout();
             // 
-            // timer1
+            // cursortimer
             // 
-            this.timer1.Interval = 50;
+            this.cursortimer.Interval = 50;
             // 
-            // timer2
+            // animationtimer
             // 
-            this.timer2.Interval = 500;
+            this.animationtimer.Interval = 500;
             // 
             // idletimer
             // 
@@ -58,8 +58,8 @@ namespace NekoWM {
         }
 
         #endregion
-        private System.Windows.Forms.Timer timer1;
-        private System.Windows.Forms.Timer timer2;
+        private System.Windows.Forms.Timer cursortimer;
+        private System.Windows.Forms.Timer animationtimer;
         private System.Windows.Forms.Timer idletimer;
     }
 }

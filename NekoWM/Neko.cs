@@ -246,7 +246,7 @@ namespace NekoWM {
        
 
         private void InitializeControls() {
-            timer2.Interval = 100;
+            animationtimer.Interval = 100;
             NumberFormatInfo n = new NumberFormatInfo();
             n.NumberDecimalSeparator = ".";
             n.NumberGroupSeparator = ",";
@@ -264,8 +264,8 @@ namespace NekoWM {
             this.Load += new EventHandler(Neko_Load);
             this.Click += new EventHandler(Neko_Click);
             this.DoubleClick += new EventHandler(Neko_DoubleClick);
-            timer1.Tick += new EventHandler(timer1_Tick);
-            timer2.Tick += new EventHandler(timer2_Tick);
+            cursortimer.Tick += new EventHandler(cursortimer_Tick);
+            animationtimer.Tick += new EventHandler(animationtimer_Tick);
             idletimer.Tick += new EventHandler(idletimer_Tick);
         }
 
@@ -291,8 +291,8 @@ namespace NekoWM {
             InitializeControls();
             this.Invalidate();
             Program.MakeTransparent(this.Handle);
-            timer1.Enabled = true;
-            timer2.Enabled = true;
+            cursortimer.Enabled = true;
+            animationtimer.Enabled = true;
         }
         private void Neko_Click(object sender, EventArgs e) {
             FileInfo fi = new FileInfo(startuppath);
@@ -312,18 +312,18 @@ namespace NekoWM {
                 if (behavior <= 8) behavior += 8;
                 idlecounter = 0;
                 iterator = 0;
-                timer2.Enabled = true;
+                animationtimer.Enabled = true;
             }
             idlecounter++;
         }
 
-        private void timer2_Tick(object sender, EventArgs e) {
+        private void animationtimer_Tick(object sender, EventArgs e) {
             int i = 0;
             if (behavior == 0) {
-                timer2.Interval = 100;
+                animationtimer.Interval = 100;
                 ico = sequences[direction + "run"];
             } else {
-                timer2.Interval = 700;
+                animationtimer.Interval = 700;
                 i = 0;
                 foreach (string key in sequences.Keys) {
                     if (i == behavior) {
@@ -367,7 +367,7 @@ namespace NekoWM {
                 this.Invalidate();
                 counter = 0;
                 p = fingerPt;
-                timer2.Enabled = false;
+                animationtimer.Enabled = false;
 
 
                 idletimer.Enabled = true;
@@ -380,14 +380,14 @@ namespace NekoWM {
             Program.WinPos(this.Handle, p, this.ClientSize);
         }
 
-        private void timer1_Tick(object sender, EventArgs e) {
+        private void cursortimer_Tick(object sender, EventArgs e) {
             Program.GetCursorPos(out fingerPt);
 
             angle = Angle(Location.X + Width / 2, Location.Y + Height, fingerPt.X, fingerPt.Y);
             distance = GetDistance(Location.X + Width / 2, Location.Y + Height, fingerPt.X, fingerPt.Y);
             direction = GetDirection(angle);
             if (distance >= (this.ClientSize.Height / 3)) {
-                if (!(timer2.Enabled)) {
+                if (!(animationtimer.Enabled)) {
                     iterator = 0;
                     sleepcounter = 0;
                     idlecounter = 0;
@@ -395,7 +395,7 @@ namespace NekoWM {
                     this.Invalidate();
                     Application.DoEvents();
                     Thread.Sleep(500);
-                    timer2.Enabled = true;
+                    animationtimer.Enabled = true;
                 }
                
                 behavior = 0;

@@ -121,17 +121,17 @@ public class NekoTests : IDisposable {
         Start();
         int top = neko.Top;
         MoveCursorBelowCat(200);
-        Tick("timer1");
-        Tick("timer2"); // the first step is under a pixel
-        Tick("timer2");
+        Tick("cursortimer");
+        Tick("animationtimer"); // the first step is under a pixel
+        Tick("animationtimer");
         Assert.Same(Sequences()["Srun"], Field(neko, "ico"));
         Assert.True(neko.Top > top);
 
         MoveCursorBelowCat(0);
-        Tick("timer1");
-        Tick("timer2");
+        Tick("cursortimer");
+        Tick("animationtimer");
         Assert.Same(Field(neko, "ico_idle"), Field(neko, "thisIcon"));
-        Assert.False(Enabled("timer2"));
+        Assert.False(Enabled("animationtimer"));
         Assert.True(Enabled("idletimer"));
     }
 
@@ -139,15 +139,15 @@ public class NekoTests : IDisposable {
     public void AfterIdlingTheCatTakesUpABehaviourOtherThanRunning() {
         Start();
         MoveCursorBelowCat(0);
-        Tick("timer1");
-        Tick("timer2");
+        Tick("cursortimer");
+        Tick("animationtimer");
         int maxIdle = (int)typeof(Neko).GetField("MAX_IDLE_SECONDS", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         for (int i = 1; i < maxIdle; i++) Tick("idletimer");
-        Assert.False(Enabled("timer2"));
+        Assert.False(Enabled("animationtimer"));
 
         Tick("idletimer");
-        Assert.True(Enabled("timer2"));
-        Tick("timer2");
+        Assert.True(Enabled("animationtimer"));
+        Tick("animationtimer");
         Bitmap[] ico = (Bitmap[])Field(neko, "ico");
         Assert.False(Sequences().Single(s => s.Value == ico).Key.EndsWith("run"));
     }
