@@ -54,7 +54,7 @@ namespace ApplicationConfiguration
             string _path = Assembly.GetCallingAssembly().Location;
             FileInfo _fi = new FileInfo(_path);
             _applicationname = Path.GetFileNameWithoutExtension(_path);
-            _appconfigfile = Path.Combine(_fi.DirectoryName.ToString(), _applicationname + ".exe.config");
+            _appconfigfile = Path.Combine(_fi.DirectoryName, _applicationname + ".exe.config");
             if (File.Exists(_appconfigfile))
             {
                 Read(_appconfigfile);
@@ -75,8 +75,8 @@ namespace ApplicationConfiguration
             {
                 foreach (XmlNode node in appsettings)
                 {
-                    string key = node.Attributes["key"].Value.ToString();
-                    string value = node.Attributes["value"].Value.ToString();
+                    string key = node.Attributes["key"].Value;
+                    string value = node.Attributes["value"].Value;
                     _appSettings.Add(key, value);
                     System.Diagnostics.Debug.WriteLine(key + ", " + value);
                 }
@@ -93,7 +93,7 @@ namespace ApplicationConfiguration
             string _addelements = string.Empty;
             foreach (string key in _appSettings.Keys)
             {
-                _addelements += string.Format(_addformat, SecurityElement.Escape(key), SecurityElement.Escape(_appSettings[key].ToString()));
+                _addelements += string.Format(_addformat, SecurityElement.Escape(key), SecurityElement.Escape(_appSettings[key]));
             }
             _xmlformat = string.Format(_xmlformat, _addelements);
             XmlNode _root = xmldoc == null ? null : xmldoc.SelectSingleNode("/configuration");

@@ -302,7 +302,7 @@ namespace NekoWM {
             si.FileName = Path.Combine(path, "NekoWMSettings.exe");
             si.UseShellExecute = true;
 
-            System.Diagnostics.Process.Start(si);
+            Process.Start(si);
         }
 
         private void idletimer_Tick(object sender, EventArgs e) {
@@ -324,7 +324,6 @@ namespace NekoWM {
                 ico = sequences[direction + "run"];
             } else {
                 animationtimer.Interval = 700;
-                i = 0;
                 foreach (string key in sequences.Keys) {
                     if (i == behavior) {
                         ico = sequences[key];
@@ -453,8 +452,7 @@ namespace NekoWM {
 
         private double GetDistance(int x1, int y1, int x2, int y2) {
             Point vector = new Point(x2 - x1, y2 - y1);
-            double distance = Math.Sqrt(vector.X * vector.X + vector.Y * vector.Y);
-            return distance;
+            return Math.Sqrt(vector.X * vector.X + vector.Y * vector.Y);
         }
 
         private double Angle(double px1, double py1, double px2, double py2) {
