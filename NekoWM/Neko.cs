@@ -66,26 +66,20 @@ namespace NekoWM {
             if (icon != null) icon.Dispose();
             icon = new Icon(new FileStream(iconfile, FileMode.Open, FileAccess.Read, FileShare.Read));
 
-            Graphics g = Graphics.FromImage(bmpIco);
-            try { 
+            using (Graphics g = Graphics.FromImage(bmpIco)) {
             g.Clear(Color.Black);
             if (icon != null) {
                 g.DrawIcon(icon, 0, 0);
             }
-            } finally {
-                if (g != null) g.Dispose();
             }
 
             bmpIconFinal = new Bitmap(this.ClientSize.Width, this.ClientSize.Height);
-            Graphics g2 = Graphics.FromImage(bmpIconFinal);
-            try { 
+            using (Graphics g2 = Graphics.FromImage(bmpIconFinal)) {
             ImageAttributes iatt = new ImageAttributes();
             iatt.SetColorKey(Color.Black, Color.Black);
             g2.Clear(Color.Black);
            
             g2.DrawImage(bmpIco, new Rectangle(0, 0, this.ClientSize.Width, this.ClientSize.Height), 0, 0, 32, 32, GraphicsUnit.Pixel, iatt);
-            } finally {
-                if (g2 != null) g2.Dispose();
             }
             return bmpIconFinal;
         }
@@ -419,12 +413,9 @@ namespace NekoWM {
 
         void Redraw(Graphics g, Bitmap ico) {
             if (this._backBuff == null) this._backBuff = new Bitmap(this.ClientSize.Width, this.ClientSize.Height);
-            Graphics gg = Graphics.FromImage(_backBuff);
-            try { 
+            using (Graphics gg = Graphics.FromImage(_backBuff)) {
             gg.Clear(BackColor);
               gg.DrawImage(ico, new Rectangle(0, 0, this.ClientSize.Width, this.ClientSize.Height), new Rectangle(0, 0, ico.Width, ico.Height), GraphicsUnit.Pixel);
-            } finally {
-                if (gg != null) gg.Dispose();
             }
             g.DrawImage(this._backBuff, 0, 0);
         }
